@@ -1,0 +1,496 @@
+using log4net;
+using System;
+using System.ComponentModel;
+using System.Drawing;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using OpsUtilities;
+using Server.Interfaces;
+using SendToHub5.Helper;
+using SendToHub5.Properties;
+
+namespace SendToHub5
+{
+	public class GetEDRData : Form
+	{
+		public delegate void DelegateUpdateStausText(string statusText);
+
+		public delegate void DelegateThreadFinished();
+
+		public static readonly ILog log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
+
+		private IContainer components;
+
+		private Label l_Status;
+
+		private ColorProgressBar m_progress;
+
+		private Button bOK;
+
+		private Button bCancel;
+
+		private Panel panel1;
+
+		private System.Windows.Forms.Timer progTimer;
+
+		private Thread getEDRdataThread;
+
+		public DelegateUpdateStausText m_DelegateUpdateStausText;
+
+		public DelegateThreadFinished m_DelegateThreadFinished;
+
+		/// <summary>
+		/// These fields are static, so every instance shares them, and constructing a new dialog
+		/// overwrites the values for any download still running.
+		/// </summary>
+		private static IServer _TPC;
+
+		private static string _SAVEFILENAME;
+
+		private static Const.DataType _DATATYPE;
+
+		private static int _STARTDATE;
+
+		private static int _ENDDATE;
+
+		private static TimeSpan _TS;
+
+		private static string _SAMPLEPER;
+
+		private static string _TRACES;
+
+		private static string _PARAMS;
+
+		private static WellInfo _WELL;
+
+		private static DateTime _DATE;
+
+		public string SaveFilename
+		{
+			get
+			{
+				return GetEDRData._SAVEFILENAME;
+			}
+			set
+			{
+				GetEDRData._SAVEFILENAME = value;
+			}
+		}
+
+		public GetEDRData(IServer tpc, WellInfo well, string saveFilename, Const.DataType dataType, DateTime startDate, DateTime endDate, string interval, string traces)
+		{
+			InitializeComponent();
+			GetEDRData._TPC = tpc;
+			GetEDRData._WELL = well;
+			GetEDRData._SAVEFILENAME = saveFilename;
+			GetEDRData._DATATYPE = dataType;
+			GetEDRData._DATE = startDate;
+			// Start and end are stored as Unix seconds for the query string, and _TS keeps the
+			// span for the TIME request's TP value.
+			GetEDRData._STARTDATE = Time.ConvertToUnixTime(startDate);
+			GetEDRData._ENDDATE = Time.ConvertToUnixTime(endDate);
+			GetEDRData._TS = endDate.Subtract(startDate);
+			GetEDRData._SAMPLEPER = interval;
+			GetEDRData._TRACES = traces;
+			this.m_DelegateUpdateStausText = new DelegateUpdateStausText(this.UpdateStausText);
+			this.m_DelegateThreadFinished = new DelegateThreadFinished(this.ThreadFinished);
+		}
+
+		private void InitializeComponent()
+		{
+			this.components = new Container();
+			ComponentResourceManager componentResourceManager = new ComponentResourceManager(typeof(GetEDRData));
+			this.l_Status = new Label();
+			this.m_progress = new ColorProgressBar();
+			this.bOK = new Button();
+			this.bCancel = new Button();
+			this.panel1 = new Panel();
+			this.progTimer = new System.Windows.Forms.Timer(this.components);
+			this.panel1.SuspendLayout();
+			base.SuspendLayout();
+			this.l_Status.AutoSize = true;
+			this.l_Status.Font = new Font("Microsoft Sans Serif", 9.75f, FontStyle.Bold, GraphicsUnit.Point, 0);
+			this.l_Status.Location = new Point(16, 8);
+			this.l_Status.Name = "l_Status";
+			this.l_Status.Size = new Size(0, 16);
+			this.l_Status.TabIndex = 4;
+			this.l_Status.TextAlign = ContentAlignment.MiddleCenter;
+			this.m_progress.Anchor = (AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right);
+			this.m_progress.BackColor = Color.WhiteSmoke;
+			this.m_progress.BorderColor = Color.Black;
+			this.m_progress.FillStyle = ColorProgressBar.FillStyles.Solid;
+			this.m_progress.FromColor = Color.FromArgb(230, 112, 0);
+			this.m_progress.Location = new Point(8, 48);
+			this.m_progress.Maximum = 100;
+			this.m_progress.Minimum = 0;
+			this.m_progress.Name = "m_progress";
+			this.m_progress.Size = new Size(400, 24);
+			this.m_progress.Step = 1;
+			this.m_progress.TabIndex = 2;
+			this.m_progress.ToColor = Color.FromArgb(249, 193, 49);
+			this.m_progress.Value = 0;
+			this.bOK.Anchor = (AnchorStyles.Bottom | AnchorStyles.Right);
+			this.bOK.BackColor = SystemColors.Control;
+			this.bOK.Enabled = false;
+			this.bOK.Location = new Point(256, 80);
+			this.bOK.Name = "bOK";
+			this.bOK.Size = new Size(75, 23);
+			this.bOK.TabIndex = 0;
+			this.bOK.Text = "OK";
+			this.bOK.UseVisualStyleBackColor = false;
+			this.bOK.Click += new EventHandler(this.OnOkClick);
+			this.bCancel.Anchor = (AnchorStyles.Bottom | AnchorStyles.Right);
+			this.bCancel.BackColor = SystemColors.Control;
+			this.bCancel.Location = new Point(336, 80);
+			this.bCancel.Name = "bCancel";
+			this.bCancel.Size = new Size(75, 23);
+			this.bCancel.TabIndex = 1;
+			this.bCancel.Text = "Cancel";
+			this.bCancel.UseVisualStyleBackColor = false;
+			this.bCancel.Click += new EventHandler(this.OnCancelClick);
+			this.panel1.Anchor = (AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right | AnchorStyles.Bottom);
+			this.panel1.AutoSize = true;
+			this.panel1.AutoSizeMode = AutoSizeMode.GrowAndShrink;
+			this.panel1.BackColor = Color.WhiteSmoke;
+			this.panel1.BorderStyle = BorderStyle.FixedSingle;
+			this.panel1.Controls.Add(this.l_Status);
+			this.panel1.Controls.Add(this.m_progress);
+			this.panel1.Controls.Add(this.bOK);
+			this.panel1.Controls.Add(this.bCancel);
+			this.panel1.Location = new Point(8, 8);
+			this.panel1.Name = "panel1";
+			this.panel1.Size = new Size(424, 109);
+			this.panel1.TabIndex = 2;
+			base.AutoScaleBaseSize = new Size(5, 13);
+			this.AutoSize = true;
+			this.AutoSizeMode = AutoSizeMode.GrowAndShrink;
+			this.BackColor = Color.WhiteSmoke;
+			base.ClientSize = new Size(444, 144);
+			base.ControlBox = false;
+			base.Controls.Add(this.panel1);
+			base.Font = new Font("Microsoft Sans Serif", 8.25f, FontStyle.Regular, GraphicsUnit.Point, 0);
+			base.FormBorderStyle = FormBorderStyle.FixedToolWindow;
+			base.Icon = (Icon)componentResourceManager.GetObject("$this.Icon");
+			base.MaximizeBox = false;
+			base.MinimizeBox = false;
+			this.MinimumSize = new Size(446, 146);
+			base.Name = "GetEDRData";
+			base.ShowInTaskbar = false;
+			base.StartPosition = FormStartPosition.CenterParent;
+			this.Text = "Retrieving Trace Data";
+			base.Load += new EventHandler(this.GetEDRData_Load);
+			this.panel1.ResumeLayout(false);
+			this.panel1.PerformLayout();
+			base.ResumeLayout(false);
+			base.PerformLayout();
+		}
+
+		private void OnOkClick(object sender, EventArgs e)
+		{
+			base.Close();
+		}
+
+		private void OnCancelClick(object sender, EventArgs e)
+		{
+			// Aborting can stop the worker between creating the file and closing it, which may
+			// leave a partial file behind.
+			if (this.getEDRdataThread.IsAlive)
+			{
+				this.getEDRdataThread.Abort();
+			}
+			this.progTimer.Enabled = false;
+			this.l_Status.Text = "Download of EDR Data canceled by user.";
+			this.bCancel.Enabled = false;
+			this.bOK.Text = "Close";
+			this.bOK.Enabled = true;
+		}
+
+		private void GetEDRData_Load(object sender, EventArgs e)
+		{
+			Const.DataType dataType = GetEDRData._DATATYPE;
+			switch (dataType)
+			{
+			case Const.DataType.DEPTH:
+			case Const.DataType.ROP_GAS:
+				GetEDRData._PARAMS = string.Concat(new object[]
+				{
+					Settings.Default.Param_DepthData,
+					"&W=",
+					GetEDRData._WELL.wellID,
+					"&ST=",
+					GetEDRData._STARTDATE,
+					"&ET=",
+					GetEDRData._ENDDATE,
+					"&DI=",
+					GetEDRData._SAMPLEPER,
+					"&TR=",
+					GetEDRData._TRACES
+				});
+				break;
+			// For a data type other than DEPTH, ROP_GAS or TIME, _PARAMS stays at whatever it was
+			// last set to. It is static, so that can be a value left over from an earlier dialog.
+			default:
+				if (dataType == Const.DataType.TIME)
+				{
+					GetEDRData._PARAMS = string.Concat(new object[]
+					{
+						Settings.Default.Param_TimeData,
+						"&ST=",
+						GetEDRData._STARTDATE.ToString(),
+						"&TP=",
+						GetEDRData._TS.TotalSeconds,
+						"&SP=",
+						GetEDRData._SAMPLEPER,
+						"&TR=",
+						GetEDRData._TRACES
+					});
+				}
+				break;
+			}
+			this.startDownload();
+		}
+
+		private void UpdateStausText(string statusText)
+		{
+			// An empty text leaves the current status in place. This happens when the finished
+			// message has no matching data type.
+			if (!statusText.Equals(""))
+			{
+				this.l_Status.Text = statusText;
+				base.Refresh();
+			}
+		}
+
+		private void Timer_ProgressBar(object sender, EventArgs e)
+		{
+			this.m_progress.PerformStep();
+			// The bar wraps to Minimum on reaching Maximum, so it keeps cycling as a busy
+			// indicator instead of showing real progress.
+			if (this.m_progress.Value.Equals(this.m_progress.Maximum))
+			{
+				this.m_progress.Value = this.m_progress.Minimum;
+			}
+		}
+
+		private void startDownload()
+		{
+			this.getEDRdataThread = new Thread(new ThreadStart(this.GetDrillingData));
+			this.getEDRdataThread.Name = "GetEDRData";
+			this.getEDRdataThread.Start();
+			this.progTimer.Enabled = true;
+			// The tick handler is attached here, not in the designer, so the bar only animates
+			// once a download has started.
+			this.progTimer.Tick += new EventHandler(this.Timer_ProgressBar);
+		}
+
+		private void ThreadFinished()
+		{
+			this.progTimer.Enabled = false;
+			this.bOK.Enabled = true;
+			this.bCancel.Enabled = false;
+			this.m_progress.Value = this.m_progress.Maximum;
+		}
+
+		/// <summary>
+		/// Runs on the worker thread, so every UI change goes through Invoke. Each exit path calls
+		/// ThreadFinished so the OK button is always enabled.
+		/// </summary>
+		public void GetDrillingData()
+		{
+			try
+			{
+				this.m_progress.Invoke(this.m_DelegateUpdateStausText, new object[]
+				{
+					"Looking for Data ..."
+				});
+				string text = GetEDRData._TPC.Web.callCgi(Settings.Default.CGI_GetData, GetEDRData._PARAMS, Settings.Default.WebTimeout);
+				// The FIRSTTIME check on the first 9 characters assumes a non-empty reply is at
+				// least 9 long; a shorter reply throws here and is reported as a retrieval error.
+				if (!text.Equals("") && text.Substring(0, 9).Equals("FIRSTTIME"))
+				{
+					StreamWriter streamWriter = new StreamWriter(GetEDRData._SAVEFILENAME, false);
+					this.m_progress.Invoke(this.m_DelegateUpdateStausText, new object[]
+					{
+						"Formatting Data ..."
+					});
+					string value = this.Format(text);
+					streamWriter.Write(value);
+					streamWriter.Close();
+					System.IO.File.SetAttributes(GetEDRData._SAVEFILENAME, FileAttributes.Normal);
+				}
+				else
+				{
+					this.m_progress.Invoke(this.m_DelegateUpdateStausText, new object[]
+					{
+						"There is no data for that time period."
+					});
+					base.Invoke(this.m_DelegateThreadFinished);
+					return;
+				}
+				string text2 = "";
+				Const.DataType dATATYPE = GetEDRData._DATATYPE;
+				switch (dATATYPE)
+				{
+				case Const.DataType.DEPTH:
+					text2 = "Finished retrieving Depth Data";
+					break;
+				case Const.DataType.ROP_GAS:
+					text2 = "Finished retrieving ROP Data";
+					break;
+				case Const.DataType.TIME:
+					text2 = "Finished retrieving Time Data";
+					break;
+				}
+				this.m_progress.Invoke(this.m_DelegateUpdateStausText, new object[]
+				{
+					text2
+				});
+				base.Invoke(this.m_DelegateThreadFinished);
+			}
+			catch (Exception e)
+			{
+				GetEDRData.log.Error("Error retrieving drilling data", e);
+				this.m_progress.Invoke(this.m_DelegateUpdateStausText, new object[]
+				{
+					"Error retrieving the EDR Data."
+				});
+				base.Invoke(this.m_DelegateThreadFinished);
+			}
+		}
+
+		/// <summary>
+		/// Turns the comma-separated reply into tab-separated text: header, then a column line from
+		/// the TIME row, then one line per sample. Lines are split on '\n' only, and blank lines
+		/// are skipped.
+		/// </summary>
+		private string Format(string result)
+		{
+			DateTime dateTime = new DateTime(1970, 1, 1, 0, 0, 0, 0);
+			DateTime dateTime2 = new DateTime(1970, 1, 1, 0, 0, 0, 0);
+			string text = "";
+			string text2 = "";
+			string text3 = "";
+			TimeSpan timeSpan = default(TimeSpan);
+			string[] array = result.Split(new char[]
+			{
+				'\n'
+			});
+			for (int i = 0; i < array.Length; i++)
+			{
+				if (!array[i].Equals(""))
+				{
+					string[] array2 = array[i].Split(new char[]
+					{
+						','
+					});
+					if (array2[0].Equals("FIRSTTIME"))
+					{
+						dateTime = dateTime.AddSeconds((double)int.Parse(array2[1]));
+					}
+					else
+					{
+						if (array2[0].Equals("LASTTIME"))
+						{
+							dateTime2 = dateTime2.AddSeconds((double)int.Parse(array2[1]));
+							// HOURS in the header comes from the gap between FIRSTTIME and
+							// LASTTIME, so it stays zero when LASTTIME is absent or comes before
+							// FIRSTTIME. For example, 0 to 5400 seconds gives 1.50.
+							timeSpan = dateTime2.Subtract(dateTime);
+						}
+						else
+						{
+							if (array2[0].Equals("TIME"))
+							{
+								text = "DATE\tTIME\t";
+								// Trace IDs with no match in MainFormUI.TRACES get no label, so
+								// the column line can be shorter than the data rows.
+								for (int j = 1; j < array2.Length; j++)
+								{
+									for (int k = 0; k < MainFormUI.TRACES.Count; k++)
+									{
+										EDRTrace eDRTrace = (EDRTrace)MainFormUI.TRACES[k];
+										if (eDRTrace.traceID.Equals(array2[j]))
+										{
+											text += eDRTrace.traceLabel;
+											text += "\t";
+											break;
+										}
+									}
+								}
+								text += "\n";
+							}
+							else
+							{
+								// Any other row must start with an integer count of Unix seconds
+								// and hold only numeric values after it. A parse failure aborts
+								// the whole formatting and ends in the error status.
+								int num = int.Parse(array2[0]);
+								DateTime dateTime3 = new DateTime(1970, 1, 1, 0, 0, 0, 0);
+								dateTime3 = dateTime3.AddSeconds((double)num);
+								// Rows are shown in local time, while the header DATE and TIME use
+								// the start date exactly as it was passed in.
+								text2 += dateTime3.ToLocalTime().ToString("yyyy-MM-dd");
+								text2 += "\t";
+								text2 += dateTime3.ToLocalTime().ToString("HH:mm:ss");
+								for (int l = 1; l < array2.Length; l++)
+								{
+									// Each value is written with two decimals, so 3.14159 becomes
+									// 3.14.
+									text2 += string.Format("\t{0:0.00}", double.Parse(array2[l]));
+								}
+								text2 += "\n";
+							}
+						}
+					}
+				}
+			}
+			// ROP_GAS files get no header block, so they start straight at the column line or the
+			// data rows.
+			if (GetEDRData._DATATYPE != Const.DataType.ROP_GAS)
+			{
+				string text4 = GetEDRData.getClipJobName(GetEDRData._WELL.starttime);
+				if (string.IsNullOrEmpty(text4))
+				{
+					text4 = GetEDRData._WELL.wellName;
+				}
+				text3 = "Jaldarel PENLESS Drilling Recorder\nWELL: " + text4;
+				text3 = text3 + "\nDATE: " + GetEDRData._DATE.ToString("yyyy-MMM-dd");
+				text3 = text3 + "\nTIME: " + GetEDRData._DATE.ToString("HH:mm:ss");
+				// HOURS is written with two decimals.
+				text3 += string.Format("\nHOURS: {0:0.00}", timeSpan.TotalHours);
+				if (GetEDRData._DATATYPE == Const.DataType.DEPTH)
+				{
+					text3 = text3 + "\nDEPTH PER SAMPLE: " + GetEDRData._SAMPLEPER + "\n\n";
+				}
+				else if (GetEDRData._DATATYPE == Const.DataType.TIME)
+				{
+					text3 = text3 + "\nSECONDS PER SAMPLE: " + GetEDRData._SAMPLEPER + "\n\n";
+				}
+				else
+				{
+					text3 = text3 + "\nMINUTES PER SAMPLE: " + GetEDRData._SAMPLEPER + "\n\n";
+				}
+			}
+			return text3 + text + text2;
+		}
+
+		private static string getClipJobName(string starttime)
+		{
+			string text = "";
+			try
+			{
+				// A failed lookup is logged and gives an empty name, and the caller then falls
+				// back to the well name.
+				text = GetEDRData._TPC.Web.callCgi(Settings.Default.CGI_GetJobname, "?EFFTIME=" + starttime, Settings.Default.WebTimeout);
+				text = text.Trim();
+			}
+			catch (Exception e)
+			{
+				GetEDRData.log.Error("Error retrieving the wells Job Name.", e);
+			}
+			return text;
+		}
+	}
+}
