@@ -196,6 +196,7 @@ namespace SendToHub5
             string[] allLines = info.Split(new char[] {':', '\n'});
 
             WellInfo currentWellInfo = (WellInfo)Wells[wellnum - 1];
+            currentWellInfo.wellID = wellnum.ToString();
             // A key that is the last entry would make allLines[i + 1] go out of range. The
             // exception is caught in DownloadWellInfo and ends the whole pass.
             for (int i = 1; i < allLines.GetLength(0); i += 2)
