@@ -406,6 +406,7 @@ namespace SendToHub5
 			subjectFile = subjectFile + _Category;              //this is the organization field in the comments in the PDF
 			subjectFile = subjectFile + " ";
 			subjectFile = subjectFile + getClipJobName(_StartTime);
+			subjectFile = subjectFile + "\n";
             
 			string subject = "";
             
