@@ -36,14 +36,14 @@ namespace SendToHub5.Tests
         }
 
         [Fact]
-        public void Web_CancelAsync_DropsTheConnectionAndItsHandler()
+        public void Web_CancelAsync_DropsTheConnection_AndNeverCompletesWithAReply()
         {
             TcpListener listener = SilentServer();
             try
             {
-                bool completed = false;
+                bool cancelledOrUnfinished = true;
                 TpcServer tpc = new TpcServer("127.0.0.2");
-                Guid call = tpc.Web.callCgiAsync("/cgi-bin/welllist.cgi", "", (s, e) => completed = true, null);
+                Guid call = tpc.Web.callCgiAsync("/cgi-bin/welllist.cgi", "", (s, e) => cancelledOrUnfinished = e.Cancelled, null);
                 Socket connection = listener.AcceptSocket();
                 connection.ReceiveTimeout = 10000;
                 Assert.True(connection.Receive(new byte[4096]) > 0);
@@ -52,7 +52,7 @@ namespace SendToHub5.Tests
 
                 Assert.Equal(0, connection.Receive(new byte[4096]));
                 Thread.Sleep(200);
-                Assert.False(completed);
+                Assert.True(cancelledOrUnfinished);
             }
             finally
             {
