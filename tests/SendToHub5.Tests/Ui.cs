@@ -50,10 +50,15 @@ namespace SendToHub5.Tests
         }
 
         /// <summary>
-        /// Shows the form and pumps its messages until done holds, for 30 seconds at most.
+        /// Shows the form and pumps its messages until done holds, for 30 seconds at most. Mono's
+        /// WinForms context posts to the thread of the first form, and xunit may run a later test
+        /// on another thread, so the form starts with no context: its asynchronous calls complete
+        /// on the thread pool, as the program's handlers allow.
         /// </summary>
         public static void Pump(Form form, Func<bool> done)
         {
+            WindowsFormsSynchronizationContext.AutoInstall = false;
+            SynchronizationContext.SetSynchronizationContext(null);
             form.Show();
             Stopwatch watch = Stopwatch.StartNew();
             while (!done() && watch.Elapsed < TimeSpan.FromSeconds(30))
