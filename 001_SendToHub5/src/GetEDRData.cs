@@ -165,7 +165,6 @@ namespace SendToHub5
 			this.panel1.TabIndex = 2;
 			base.AutoScaleBaseSize = new Size(5, 13);
 			this.AutoSize = true;
-			this.AutoSizeMode = AutoSizeMode.GrowAndShrink;
 			this.BackColor = Color.WhiteSmoke;
 			base.ClientSize = new Size(444, 144);
 			base.ControlBox = false;

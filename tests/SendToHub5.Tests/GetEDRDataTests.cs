@@ -22,7 +22,7 @@ namespace SendToHub5.Tests
         private static string Run(WellInfo well, Const.DataType type, DateTime start, DateTime end, string interval, out string status)
         {
             string file = Path.Combine(Ui.NewFolder(), "edr.txt");
-            status = Ui.RunToOk(new GetEDRData(Ui.Tpc, well, file, type, start, end, interval, "1,4"));
+            status = Ui.RunToOk(new GetEDRData(Ui.Tpc, well, file, type, start, end, interval, "1,4"), true);
             return File.Exists(file) ? File.ReadAllText(file) : null;
         }
 
@@ -80,7 +80,7 @@ namespace SendToHub5.Tests
         public void Legacy_FetchesTheServersFileByFtp_ToTheChosenName()
         {
             string file = Path.Combine(Ui.NewFolder(), "legacy.txt");
-            string status = Ui.RunToOk(new GetEDRData_Legacy(Ui.Tpc, file, Const.DataType.TIME, Ui.Utc(2026, 12, 1, 6), "2", "900", "1,2", ""));
+            string status = Ui.RunToOk(new GetEDRData_Legacy(Ui.Tpc, file, Const.DataType.TIME, Ui.Utc(2026, 12, 1, 6), "2", "900", "1,2", ""), true);
 
             Assert.Equal("Finished retrieving Time Data.", status);
             string[] lines = File.ReadAllLines(file);
@@ -92,7 +92,7 @@ namespace SendToHub5.Tests
         public void Legacy_AnEmptyFileMeansNoData_AndLeavesNoFile()
         {
             string file = Path.Combine(Ui.NewFolder(), "legacy.txt");
-            string status = Ui.RunToOk(new GetEDRData_Legacy(Ui.Tpc, file, Const.DataType.DEPTH, Ui.Utc(2025, 1, 1, 6), "2", "10", "1", ""));
+            string status = Ui.RunToOk(new GetEDRData_Legacy(Ui.Tpc, file, Const.DataType.DEPTH, Ui.Utc(2025, 1, 1, 6), "2", "10", "1", ""), true);
 
             Assert.Equal("There is no data for that Time period.", status);
             Assert.False(File.Exists(file));

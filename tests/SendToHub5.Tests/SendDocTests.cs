@@ -23,7 +23,7 @@ namespace SendToHub5.Tests
         public void SendsTheDocumentSubjectAndOkFiles_ToTheMailQueue()
         {
             string document = NewDocument();
-            string status = Ui.RunToOk(new SendDoc(Ui.Tpc, document, "j.smith", "Default", "Drilling", "Daily_Report", Ui.Alpha.starttime, Ui.Alpha.wellID, "application/pdf"));
+            string status = Ui.RunToOk(new SendDoc(Ui.Tpc, document, "j.smith", "Default", "Drilling", "Daily_Report", Ui.Alpha.starttime, Ui.Alpha.wellID, "application/pdf"), true);
 
             Assert.StartsWith("Finished sending the file.", status);
             string name = Path.GetFileNameWithoutExtension(Directory.GetFiles(MailQ, "M_*.sub").Single());

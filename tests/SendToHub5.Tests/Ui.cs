@@ -70,11 +70,29 @@ namespace SendToHub5.Tests
         }
 
         /// <summary>
-        /// Runs a dialog until its OK button is enabled, closes it and gives its last status.
+        /// Runs a dialog until its OK button is enabled, closes it and gives its last status. With
+        /// buttonsInView it first checks that OK and Cancel lie whole inside the client areas of
+        /// their panel and of the shown dialog, under none of the controls drawn above them, so a
+        /// dialog that has shrunk over them fails.
         /// </summary>
-        public static string RunToOk(Form form)
+        public static string RunToOk(Form form, bool buttonsInView = false)
         {
             Pump(form, () => Field<Button>(form, "bOK").Enabled);
+            if (buttonsInView)
+            {
+                foreach (string name in new[] { "bOK", "bCancel" })
+                {
+                    for (Control control = Field<Button>(form, name); control != form; control = control.Parent)
+                    {
+                        Assert.True(control.Parent.ClientRectangle.Contains(control.Bounds), form.Name + "." + name + ": " + control.Name + " at " + control.Bounds + " is outside " + control.Parent.ClientRectangle);
+                        for (int i = 0; i < control.Parent.Controls.GetChildIndex(control); i++)
+                        {
+                            Control above = control.Parent.Controls[i];
+                            Assert.False(above.Visible && above.Bounds.IntersectsWith(control.Bounds), form.Name + "." + name + ": " + control.Name + " at " + control.Bounds + " lies under " + above.Name + " at " + above.Bounds);
+                        }
+                    }
+                }
+            }
             string status = Field<Label>(form, "l_Status").Text;
             form.Close();
             return status;
