@@ -152,7 +152,6 @@ namespace SendToHub5
 			this.bCancel.Click += new EventHandler(this.OnCancelClick);
 			this.panel1.Anchor = (AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right | AnchorStyles.Bottom);
 			this.panel1.AutoSize = true;
-			this.panel1.AutoSizeMode = AutoSizeMode.GrowAndShrink;
 			this.panel1.BackColor = Color.WhiteSmoke;
 			this.panel1.BorderStyle = BorderStyle.FixedSingle;
 			this.panel1.Controls.Add(this.l_Status);

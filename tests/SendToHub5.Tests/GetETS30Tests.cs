@@ -19,7 +19,7 @@ namespace SendToHub5.Tests
             GetETS30 getETS = new GetETS30(new DateTime(2026, 11, 30), new DateTime(2026, 12, 3), folder, Ui.Alpha, Ui.Tpc);
             ProgressUI progress = new ProgressUI(getETS);
             progress.UserCanceledEvent += getETS.UserCanceled;
-            Ui.RunToOk(progress);
+            Ui.RunToOk(progress, true);
 
             string wellFolder = Path.Combine(folder, "Alpha 4-12");
             Assert.Equal(new[] { "2026-12-01.xml", "2026-12-02.xml" }, Directory.GetFiles(wellFolder).Select(Path.GetFileName).OrderBy(n => n));

@@ -105,7 +105,7 @@ namespace SendToHub5.UI
 			// 
 			this.AutoScaleBaseSize = new System.Drawing.Size(5, 13);
 			this.BackColor = System.Drawing.Color.WhiteSmoke;
-			this.ClientSize = new System.Drawing.Size(444, 128);
+			this.ClientSize = new System.Drawing.Size(444, 144);
 			this.ControlBox = false;
 			this.Controls.Add(this.panel1);
 			this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedToolWindow;
