@@ -80,7 +80,8 @@ namespace Server
 			Trace.WriteLine("Adding WebClient to ListDictionary with GUID: " + guid);
 			// ListDictionary.Add throws on a duplicate key; NewGuid makes a clash practically
 			// impossible.
-			_AsyncWebCalls.Add(guid, wc);
+			lock (_AsyncWebCalls)
+				_AsyncWebCalls.Add(guid, wc);
 
 			//give back the guid
 			return guid;
@@ -121,9 +122,12 @@ namespace Server
 		public void CleanupAsyncCall(Guid guid)
 		{
 			Trace.WriteLine("Removing all Events and WebClients for Guid: " + guid);
-			_ProgressEventHandlers.Remove(guid);
-			_CompleteEventHandlers.Remove(guid);
-			_AsyncWebCalls.Remove(guid);
+			lock (_ProgressEventHandlers)
+				_ProgressEventHandlers.Remove(guid);
+			lock (_CompleteEventHandlers)
+				_CompleteEventHandlers.Remove(guid);
+			lock (_AsyncWebCalls)
+				_AsyncWebCalls.Remove(guid);
 		}
 
 		private void wc_DownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)
@@ -180,8 +184,10 @@ namespace Server
 			Guid guid = System.Guid.NewGuid();
 
 			//enqueue the event handlers
-			_CompleteEventHandlers.Add(guid, CompleteEvent);
-			_ProgressEventHandlers.Add(guid, ProgressEvent);
+			lock (_CompleteEventHandlers)
+				_CompleteEventHandlers.Add(guid, CompleteEvent);
+			lock (_ProgressEventHandlers)
+				_ProgressEventHandlers.Add(guid, ProgressEvent);
 			Trace.WriteLine("Added Complete and Progress Events into ListDictionaries for GUID: " + guid);
 
 			//return the guid to be handed to the caller to cancel async call if desired			

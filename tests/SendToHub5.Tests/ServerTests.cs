@@ -24,15 +24,27 @@ namespace SendToHub5.Tests
             return listener;
         }
 
+        /// <summary>
+        /// Ten calls at once on one Web, each with a progress handler, in twenty rounds: one call's
+        /// cleanup must not break another's progress or completion.
+        /// </summary>
         [Fact]
         public void Web_AsyncCall_CompletesWithTheReply()
         {
-            string result = null;
-            ManualResetEvent done = new ManualResetEvent(false);
-            Ui.Tpc.Web.callCgiAsync("/cgi-bin/tracelist.cgi", "", (s, e) => { result = e.Result; done.Set(); }, null);
+            for (int round = 0; round < 20; round++)
+            {
+                string[] results = new string[10];
+                CountdownEvent done = new CountdownEvent(results.Length);
+                for (int i = 0; i < results.Length; i++)
+                {
+                    int call = i;
+                    Ui.Tpc.Web.callCgiAsync("/cgi-bin/tracelist.cgi", "", (s, e) => { results[call] = e.Result; done.Signal(); }, (s, e) => { });
+                }
 
-            Assert.True(done.WaitOne(10000));
-            Assert.Contains("<trace><traceid>4</traceid><name>Total Gas</name><viewunit>units</viewunit></trace>", result);
+                Assert.True(done.Wait(10000));
+                foreach (string result in results)
+                    Assert.Contains("<trace><traceid>4</traceid><name>Total Gas</name><viewunit>units</viewunit></trace>", result);
+            }
         }
 
         [Fact]
