@@ -185,7 +185,8 @@ namespace SendToHub5
                 StatusEventArgs e = new StatusEventArgs(status);
                 // Raised asynchronously on a pool thread, so handlers that touch controls must
                 // marshal to the UI thread, and delivery order is not guaranteed.
-                handler.BeginInvoke(this, e, null, null);
+                foreach (EventHandler<StatusEventArgs> listener in handler.GetInvocationList())
+                    listener.BeginInvoke(this, e, null, null);
             }
 
             log.Info(status);
@@ -199,7 +200,8 @@ namespace SendToHub5
             if (handler != null)
             {
                 ProgressEventArgs e = new ProgressEventArgs(progress);
-                handler.BeginInvoke(this, e, null, null);
+                foreach (EventHandler<ProgressEventArgs> listener in handler.GetInvocationList())
+                    listener.BeginInvoke(this, e, null, null);
             }
         }
 

@@ -84,14 +84,16 @@ namespace SendToHub5
         public void DownloadTracesCompleted(object sender, System.Net.DownloadStringCompletedEventArgs e)
         {
             // On cancellation or error the list is left unparsed, but the finish event is still
-            // raised so that listeners are not left waiting.
+            // raised so that listeners are not left waiting. A reply that fails to parse is
+            // reported as the error.
+            Exception error = e.Error;
             if (!e.Cancelled && e.Error == null)
             {
-                ParseTraceXML(e.Result);
+                error = ParseTraceXML(e.Result);
             }
 
             // Let the BB know we are finished
-            OnTraceDownloadFinished(e.Error);
+            OnTraceDownloadFinished(error);
         }
 
         /// <summary>
@@ -115,15 +117,20 @@ namespace SendToHub5
                 args.Error = error;
                 // BeginInvoke runs handlers on a thread pool thread, so UI subscribers must
                 // marshal back themselves.
-                handler.BeginInvoke(this, args, null, null);
+                foreach (EventHandler<DownloadTraceEventArgs> listener in handler.GetInvocationList())
+                    listener.BeginInvoke(this, args, null, null);
             }
         }
 
-        private void ParseTraceXML(string xml)
+        /// <summary>
+        /// Replaces the trace list with the reply's traces. Gives the parse error, or null.
+        /// </summary>
+        private Exception ParseTraceXML(string xml)
         {
             EDRTrace trace = new EDRTrace();
             try
             {
+                _traces.Clear();
                 using (var reader = new XmlTextReader(new StringReader(xml)))
                 {
                     // Setting XmlResolver to null keeps the reader from resolving external
@@ -172,13 +179,15 @@ namespace SendToHub5
                     }
                 }
                 // This requires at least one trace. With an empty list, _traces[0] throws, and the
-                // exception is logged by the catch below.
+                // exception is logged and given back by the catch below.
                 _metric = isMetric();
             }
             catch (Exception e)
             {
                 log.Fatal("Error parsing trace XML", e);
+                return e;
             }
+            return null;
         }
         #endregion
 
@@ -200,13 +209,14 @@ namespace SendToHub5
         /// <param name="e">Events Argurments</param>
         public void wc_DownloadDataCompleted(object sender, System.Net.DownloadStringCompletedEventArgs e)
         {
+            Exception error = e.Error;
             if (!e.Cancelled && e.Error == null)
             {
-                ParseWellXML(e.Result);
+                error = ParseWellXML(e.Result);
             }
 
             // Let event listeners know the load has finished
-            OnWellDownloadFinished(e.Error);
+            OnWellDownloadFinished(error);
         }
 
 
@@ -231,14 +241,19 @@ namespace SendToHub5
                 args.Error = error;
                 // The args share the live Wells list, so later parses change what listeners
                 // already hold.
-                handler.BeginInvoke(this, args, null, null);
+                foreach (EventHandler<DownloadWellsEventArgs> listener in handler.GetInvocationList())
+                    listener.BeginInvoke(this, args, null, null);
             }
         }
 
-        private void ParseWellXML(string xml)
+        /// <summary>
+        /// Replaces the well list with the reply's wells. Gives the parse error, or null.
+        /// </summary>
+        private Exception ParseWellXML(string xml)
         {
             try
             {
+                Wells.Clear();
                 WellInfo well = new WellInfo();
                 using (var reader = new XmlTextReader(new StringReader(xml)))
                 {
@@ -314,7 +329,9 @@ namespace SendToHub5
             catch (Exception e)
             {
                 log.Fatal("Error parsing well XML", e);
+                return e;
             }
+            return null;
         }
         #endregion
 

@@ -94,7 +94,8 @@ namespace SendToHub5
 
                 // BeginInvoke runs the handlers on a thread-pool thread, so UI subscribers must
                 // marshal back to their own thread.
-                handler.BeginInvoke(this, e, null, null);
+                foreach (EventHandler<DownloadWellsEventArgs> listener in handler.GetInvocationList())
+                    listener.BeginInvoke(this, e, null, null);
             }
         }
            
@@ -124,7 +125,8 @@ namespace SendToHub5
                 DownloadWellsEventArgs e = new DownloadWellsEventArgs(Wells);
                 e.Error = error;
 
-                handler.BeginInvoke(this, e, null, null);
+                foreach (EventHandler<DownloadWellsEventArgs> listener in handler.GetInvocationList())
+                    listener.BeginInvoke(this, e, null, null);
             }
         }
 
@@ -134,6 +136,7 @@ namespace SendToHub5
             // Each line is kept as the name without trimming, so any '\r' stays part of it.
             string[] allLines = result.Split(new char[]{'\n'});
             bool found = false;
+            Wells.Clear();
 
             for (int i = 0; i < allLines.Length; i++)
             {
@@ -274,7 +277,8 @@ namespace SendToHub5
                 DownloadTraceEventArgs e = new DownloadTraceEventArgs(_traces, _metric);
                 e.Error = error;
                 
-                handler.BeginInvoke(this, e, null, null);                
+                foreach (EventHandler<DownloadTraceEventArgs> listener in handler.GetInvocationList())
+                    listener.BeginInvoke(this, e, null, null);
             }
         }
 
@@ -282,6 +286,7 @@ namespace SendToHub5
         {
             string[] allLines = result.Split(new char[] { '\n' });
             bool found = false;
+            Traces.Clear();
 
             for (int i = 0; i < allLines.Length; i++)
             {

@@ -30,16 +30,27 @@ namespace SendToHub5.Tests
             main.Close();
         }
 
+        /// <summary>
+        /// Two listeners on each event are both told, and a second load replaces the lists.
+        /// </summary>
         [Fact]
         public void LoadEDRInfo_LoadsWellsTracesAndUnits()
         {
             LoadEDRInfo load = new LoadEDRInfo();
-            ManualResetEvent wells = new ManualResetEvent(false), traces = new ManualResetEvent(false);
-            load.WellDownloadFinishedEvent += (s, e) => wells.Set();
-            load.TraceDownloadFinishedEvent += (s, e) => traces.Set();
-            load.StartWellDownload();
-            load.StartTraceDownload();
-            Assert.True(wells.WaitOne(10000) && traces.WaitOne(10000));
+            CountdownEvent wells = new CountdownEvent(2), traces = new CountdownEvent(2);
+            for (int listener = 0; listener < 2; listener++)
+            {
+                load.WellDownloadFinishedEvent += (s, e) => wells.Signal();
+                load.TraceDownloadFinishedEvent += (s, e) => traces.Signal();
+            }
+            for (int round = 0; round < 2; round++)
+            {
+                wells.Reset();
+                traces.Reset();
+                load.StartWellDownload();
+                load.StartTraceDownload();
+                Assert.True(wells.Wait(10000) && traces.Wait(10000));
+            }
 
             WellInfo bravo = (WellInfo)load.Wells[1];
             Assert.Equal(3, load.Wells.Count);
@@ -49,18 +60,30 @@ namespace SendToHub5.Tests
             Assert.False(load.Metric);
         }
 
+        /// <summary>
+        /// Two listeners on each event are both told, and a second load replaces the lists.
+        /// </summary>
         [Fact]
         public void LoadEDRInfoLegacy_LoadsNamesThenHeadersAndTraces()
         {
             LoadEDRInfoLegacy load = new LoadEDRInfoLegacy();
-            ManualResetEvent names = new ManualResetEvent(false), details = new ManualResetEvent(false), traces = new ManualResetEvent(false);
+            CountdownEvent names = new CountdownEvent(2), details = new CountdownEvent(2), traces = new CountdownEvent(2);
             string[] namesFirst = null;
-            load.CurrentWellDownloadFinishedEvent += (s, e) => { namesFirst = e.Wells.Cast<WellInfo>().Select(w => w.wellName).ToArray(); names.Set(); };
-            load.WellDownloadFinishedEvent += (s, e) => details.Set();
-            load.TraceDownloadFinishedEvent += (s, e) => traces.Set();
-            load.StartWellDownload();
-            load.StartTraceDownload();
-            Assert.True(names.WaitOne(10000) && details.WaitOne(10000) && traces.WaitOne(10000));
+            for (int listener = 0; listener < 2; listener++)
+            {
+                load.CurrentWellDownloadFinishedEvent += (s, e) => { namesFirst = e.Wells.Cast<WellInfo>().Select(w => w.wellName).ToArray(); names.Signal(); };
+                load.WellDownloadFinishedEvent += (s, e) => details.Signal();
+                load.TraceDownloadFinishedEvent += (s, e) => traces.Signal();
+            }
+            for (int round = 0; round < 2; round++)
+            {
+                names.Reset();
+                details.Reset();
+                traces.Reset();
+                load.StartWellDownload();
+                load.StartTraceDownload();
+                Assert.True(names.Wait(10000) && details.Wait(10000) && traces.Wait(10000));
+            }
 
             Assert.Equal(new[] { "Alpha 4-12", "Bravo 7-30", "Charlie 1-5" }, namesFirst);
             WellInfo bravo = (WellInfo)load.Wells[1];
