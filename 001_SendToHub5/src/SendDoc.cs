@@ -266,33 +266,31 @@ namespace SendToHub5
 			// thread.
 			m_progress.Invoke(m_DelegateUpdateStausText, new object[] { "Sending " + _FilePathnName + " to the TPC" });
 
-			string subjectFile = "";
-			buildSubjectFile(ref subjectFile);
-			string tempFilename = "";
-			// The name has one-second resolution, so two sends within the same second produce the
-			// same names and overwrite each other locally and in the mail queue.
-			tempFilename = getTempFilename();  //tempfilename this will be on the scheduling computer
-            
-			//write the subject file
-			FileStream subStrm = new FileStream(Const.TempDir + "\\" + tempFilename + ".sub", FileMode.OpenOrCreate, FileAccess.Write);
-			StreamWriter writer = new StreamWriter(subStrm);
-			writer.Write(subjectFile);
-			writer.Close();
-			subStrm.Close();
-
-			//write the ok file
-			string timeStamp = DateTime.Now.ToString("yyyyMMdd_hhmmss");
-			timeStamp = timeStamp + "S2H";
-			FileStream okStrm = new FileStream(Const.TempDir + "\\" + tempFilename + ".ok", FileMode.OpenOrCreate, FileAccess.Write);
-			writer = new StreamWriter(okStrm);
-			writer.Write(timeStamp);
-			writer.Close();
-			okStrm.Close();
-            
-			// The .sub and .ok files are written before this try, so a failure writing them
-			// escapes every catch, and ThreadFinished is never called.
 			try
 			{
+				string subjectFile = "";
+				buildSubjectFile(ref subjectFile);
+				string tempFilename = "";
+				// The name has one-second resolution, so two sends within the same second produce the
+				// same names and overwrite each other locally and in the mail queue.
+				tempFilename = getTempFilename();  //tempfilename this will be on the scheduling computer
+            
+				//write the subject file
+				FileStream subStrm = new FileStream(Const.TempDir + "\\" + tempFilename + ".sub", FileMode.Create, FileAccess.Write);
+				StreamWriter writer = new StreamWriter(subStrm);
+				writer.Write(subjectFile);
+				writer.Close();
+				subStrm.Close();
+
+				//write the ok file
+				string timeStamp = DateTime.Now.ToString("yyyyMMdd_HHmmss");
+				timeStamp = timeStamp + "S2H";
+				FileStream okStrm = new FileStream(Const.TempDir + "\\" + tempFilename + ".ok", FileMode.Create, FileAccess.Write);
+				writer = new StreamWriter(okStrm);
+				writer.Write(timeStamp);
+				writer.Close();
+				okStrm.Close();
+
 				sendFilesToTPC(tempFilename);
 				m_progress.Invoke(m_DelegateUpdateStausText, new object[] { "Finished sending the file." + "\nClick OK to finish." });
 			}
@@ -303,10 +301,14 @@ namespace SendToHub5
 			}
 			catch (WebException wex)
 			{
-				// This assumes Response is an FtpWebResponse. A WebException with no response
-				// would throw again inside this handler.
-				log.Fatal("Error reported by FTP server." + "\n" + ((FtpWebResponse)wex.Response).StatusDescription);
+				// A WebException with no FTP response, such as a timeout, a refused connection or a
+				// failed well information call, logs its own message.
+				log.Fatal("Error reported by FTP server." + "\n" + (wex.Response is FtpWebResponse ? ((FtpWebResponse)wex.Response).StatusDescription : wex.Message));
 				m_progress.Invoke(m_DelegateUpdateStausText, new object[] { "There was an error sending the file to the TPC." + "\n" + Const.HelpdeskMsg });
+			}
+			catch (Exception) when ((Thread.CurrentThread.ThreadState & ThreadState.AbortRequested) != 0)
+			{
+				// Cancel aborted the worker and has already set the status.
 			}
 			catch (Exception e)
 			{
@@ -445,6 +447,7 @@ namespace SendToHub5
 			catch (Exception e)
 			{
 				log.Error("Error retrieving the Well Information to create mail subject.", e);
+				throw;
 			}
 
 		}

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using Server;
 using Xunit;
 
 namespace SendToHub5.Tests
@@ -34,6 +35,20 @@ namespace SendToHub5.Tests
             Assert.Contains("X-PSI-WELLNAME: Alpha 4-12\nX-PSI-DOC-TITLE: Daily_Report\nX-PSI-DOC-SENDER: j.smith\n", subject);
             Assert.EndsWith("report.pdf\nX-PSI-MIME-TYPE: application/pdf\n", subject);
             Assert.DoesNotContain("X-PSI-DOC-ACCESS", subject);
+        }
+
+        /// <summary>
+        /// No server answers on 127.0.0.3, so the well's header lines can't be had.
+        /// </summary>
+        [Fact]
+        public void AFailedWellInformationCall_IsReported_AndNothingIsSent()
+        {
+            string document = NewDocument();
+            int queued = Directory.GetFiles(MailQ).Length;
+            string status = Ui.RunToOk(new SendDoc(new TpcServer("127.0.0.3"), document, "j.smith", "Default", "Drilling", "Daily_Report", Ui.Alpha.starttime, Ui.Alpha.wellID, "application/pdf"));
+
+            Assert.StartsWith("There was an error sending the file to the TPC.", status);
+            Assert.Equal(queued, Directory.GetFiles(MailQ).Length);
         }
 
         [Fact]
