@@ -308,12 +308,12 @@ namespace SendToHub5
 				// least 9 long; a shorter reply throws here and is reported as a retrieval error.
 				if (!text.Equals("") && text.Substring(0, 9).Equals("FIRSTTIME"))
 				{
-					StreamWriter streamWriter = new StreamWriter(GetEDRData._SAVEFILENAME, false);
 					this.m_progress.Invoke(this.m_DelegateUpdateStausText, new object[]
 					{
 						"Formatting Data ..."
 					});
 					string value = this.Format(text);
+					StreamWriter streamWriter = new StreamWriter(GetEDRData._SAVEFILENAME, false);
 					streamWriter.Write(value);
 					streamWriter.Close();
 					System.IO.File.SetAttributes(GetEDRData._SAVEFILENAME, FileAttributes.Normal);
@@ -346,6 +346,10 @@ namespace SendToHub5
 					text2
 				});
 				base.Invoke(this.m_DelegateThreadFinished);
+			}
+			catch (Exception) when ((Thread.CurrentThread.ThreadState & ThreadState.AbortRequested) != 0)
+			{
+				// Cancel aborted the worker and has already set the status.
 			}
 			catch (Exception e)
 			{

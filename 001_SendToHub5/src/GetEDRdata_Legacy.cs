@@ -424,6 +424,10 @@ namespace SendToHub5
                     return;
                 }
             }
+            catch (Exception) when ((System.Threading.Thread.CurrentThread.ThreadState & System.Threading.ThreadState.AbortRequested) != 0)
+            {
+                // Cancel aborted the worker and has already set the status.
+            }
             catch (Exception ex)
             {
                 log.Error("Error retrieving legacy EDR data", ex);

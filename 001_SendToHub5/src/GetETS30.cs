@@ -30,6 +30,10 @@ namespace SendToHub5
                     log.Info("Retrieved tours through HTTP successfully");
                 }
             }
+            catch (Exception) when ((System.Threading.Thread.CurrentThread.ThreadState & System.Threading.ThreadState.AbortRequested) != 0)
+            {
+                // UserCanceled aborted the worker and reports the cancel.
+            }
             catch (Exception e)
             {
                 log.Error("Exception trying to retrieve ETS 3.0 tours", e);
