@@ -52,11 +52,11 @@ namespace Server
 			Trace.WriteLine("Getting RemoteFile: " + RemoteFile + "and saving it to: " + LocalFile);
 
 			FtpWebRequest rq = CreateFtpRequest(WebRequestMethods.Ftp.DownloadFile, RemoteFile );
-			// FileMode.Create truncates any existing local file. It is opened before the request,
-			// so a failed download can leave an empty or partial file.
-			using (FileStream fs = new FileStream(LocalFile, FileMode.Create)) 
+			// FileMode.Create truncates any existing local file. It is opened once the server has
+			// answered, so a missing remote file leaves the local copy as it was.
+			using (FtpWebResponse rp = (FtpWebResponse)rq.GetResponse()) 
 			{
-				using (FtpWebResponse rp = (FtpWebResponse)rq.GetResponse()) 
+				using (FileStream fs = new FileStream(LocalFile, FileMode.Create)) 
 				{
 					using (System.IO.Stream stream = rp.GetResponseStream())
 					{

@@ -44,6 +44,7 @@ namespace Server
 			// whether the process launched, not whether the mapping worked. On success, mParams[3]
 			// holds the process id.
 			object MapSambaReturn = mc.InvokeMethod("Create", mParams);
+			mc.Dispose();
 			Trace.WriteLine("Creation of process returned: " + MapSambaReturn);
 			Trace.WriteLine(string.Format("Process ID: {0}", mParams[3]));
         }

@@ -9,6 +9,8 @@ namespace Server
 	/// </summary>
 	public class TpcServer : IServer 
 	{
+		private static readonly TextWriterTraceListener _consoleListener = new TextWriterTraceListener(Console.Out);
+
 		private IFtp _ftp;
 		private IWeb _web;
 		private ISamba _file;
@@ -56,8 +58,10 @@ namespace Server
 
 		public TpcServer(string ip)
 		{
-			//add a text writer trace listener so I can see what's going on from the serivce
-			Trace.Listeners.Add(new TextWriterTraceListener(Console.Out));
+			//add a text writer trace listener so I can see what's going on from the serivce, once
+			//for all the server objects
+			if (!Trace.Listeners.Contains(_consoleListener))
+				Trace.Listeners.Add(_consoleListener);
 			
 			_ipaddress = ip;
 			// FTP starts with fixed credentials; they can be changed later through Username and

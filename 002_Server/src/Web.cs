@@ -31,7 +31,7 @@ namespace Server
 
 		/// <summary>
 		/// Sends a HEAD request, so only the status comes back. GetResponse throws WebException for
-		/// error statuses, and the response is not closed here.
+		/// error statuses.
 		/// </summary>
 		public HttpStatusCode getStatusCode(string Path) 
 		{
@@ -39,8 +39,8 @@ namespace Server
 			string url = buildHttpString(Path, "");
 			HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
 			request.Method = "HEAD";
-			HttpWebResponse response = (HttpWebResponse)request.GetResponse();
-			return response.StatusCode;
+			using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
+				return response.StatusCode;
 		}
 
 		public string callCgi(string Cgi, string Parameters) 
@@ -57,9 +57,8 @@ namespace Server
 		}
 
 		/// <summary>
-		/// The handlers are registered before the download starts, so a fast callback can find
-		/// them. The WebClient is added after DownloadStringAsync, so a callback can arrive before
-		/// the client is tracked.
+		/// The handlers and the WebClient are registered before the download starts, so a fast
+		/// callback finds them and its cleanup removes them all.
 		/// </summary>
 		public Guid callCgiAsync(string CGI, string Parameters, EventHandler<DownloadStringCompletedEventArgs> CompleteEvent, EventHandler<DownloadProgressChangedEventArgs> ProgressEvent)
 		{
@@ -73,15 +72,15 @@ namespace Server
 			wc.DownloadStringCompleted += new DownloadStringCompletedEventHandler(wc_DownloadStringCompleted);
 			wc.DownloadProgressChanged += new DownloadProgressChangedEventHandler(wc_DownloadProgressChanged);
 
-			//Make async call to download string, guid as object passed to wc for arguments
-			wc.DownloadStringAsync(uri, guid);
-
 			//Keep track of WebClient so it can be cancelled if necessary from client.
 			Trace.WriteLine("Adding WebClient to ListDictionary with GUID: " + guid);
 			// ListDictionary.Add throws on a duplicate key; NewGuid makes a clash practically
 			// impossible.
 			lock (_AsyncWebCalls)
 				_AsyncWebCalls.Add(guid, wc);
+
+			//Make async call to download string, guid as object passed to wc for arguments
+			wc.DownloadStringAsync(uri, guid);
 
 			//give back the guid
 			return guid;
@@ -196,7 +195,7 @@ namespace Server
 		
 		/// <summary>
 		/// Timeout only bounds getting the response; ReadToEnd is not bounded by it. The reader is
-		/// not disposed, and closing the response closes the stream.
+		/// not disposed, and closing the response, even when reading fails, closes the stream.
 		/// </summary>
 		private string getData(string uri, int timeout)
 		{
@@ -205,16 +204,20 @@ namespace Server
 			WebRequest HttpReq = WebRequest.Create(uri);
 			HttpReq.Timeout = timeout;
 			HttpWebResponse response = (HttpWebResponse)HttpReq.GetResponse();
+			try
+			{
+				Trace.WriteLine(response.StatusCode + "  " + response.StatusDescription);
 			
-			Trace.WriteLine(response.StatusCode + "  " + response.StatusDescription);
-			
-			//an exception if the web request timed out should be thrown, 
-			//but the web request only times out in determining the stream
-			Stream rstream = response.GetResponseStream();  
-			StreamReader Reader = new StreamReader(rstream);
-			data = Reader.ReadToEnd();
-
-			response.Close();
+				//an exception if the web request timed out should be thrown, 
+				//but the web request only times out in determining the stream
+				Stream rstream = response.GetResponseStream();  
+				StreamReader Reader = new StreamReader(rstream);
+				data = Reader.ReadToEnd();
+			}
+			finally
+			{
+				response.Close();
+			}
 			return data;
 		}
 

@@ -75,8 +75,6 @@ namespace SendToHub5.Tests
         [Fact]
         public void Web_CallCgi_TimesOutOnASilentServer_AndStatusIsChecked()
         {
-            // getStatusCode leaves its response open, holding one of the host's two connections:
-            // the main window's own check is the only one made on localhost.
             TpcServer tpc = new TpcServer("127.0.0.1");
             Assert.Throws<WebException>(() => tpc.Web.getStatusCode("/cgi-bin/nosuch.cgi"));
             Assert.Equal(HttpStatusCode.OK, tpc.Web.getStatusCode("/cgi-bin/welllist.cgi"));
