@@ -101,7 +101,7 @@ namespace SendToHub5
 		private void InitializeComponent()
 		{
 			this.components = new Container();
-			ComponentResourceManager componentResourceManager = new ComponentResourceManager(typeof(GetEDRData));
+			ComponentResourceManager resources = new ComponentResourceManager(typeof(GetEDRData));
 			this.l_Status = new Label();
 			this.m_progress = new ColorProgressBar();
 			this.bOK = new Button();
@@ -170,7 +170,7 @@ namespace SendToHub5
 			base.Controls.Add(this.panel1);
 			base.Font = new Font("Microsoft Sans Serif", 8.25f, FontStyle.Regular, GraphicsUnit.Point, 0);
 			base.FormBorderStyle = FormBorderStyle.FixedToolWindow;
-			base.Icon = (Icon)componentResourceManager.GetObject("$this.Icon");
+			base.Icon = (Icon)resources.GetObject("$this.Icon");
 			base.MaximizeBox = false;
 			base.MinimizeBox = false;
 			this.MinimumSize = new Size(446, 146);
@@ -207,44 +207,18 @@ namespace SendToHub5
 
 		private void GetEDRData_Load(object sender, EventArgs e)
 		{
-			Const.DataType dataType = GetEDRData._DATATYPE;
-			switch (dataType)
+			// For a data type other than DEPTH, ROP_GAS or TIME, _PARAMS stays at whatever it was
+			// last set to. It is static, so that can be a value left over from an earlier dialog.
+			switch (GetEDRData._DATATYPE)
 			{
 			case Const.DataType.DEPTH:
 			case Const.DataType.ROP_GAS:
-				GetEDRData._PARAMS = string.Concat(new object[]
-				{
-					Settings.Default.Param_DepthData,
-					"&W=",
-					GetEDRData._WELL.wellID,
-					"&ST=",
-					GetEDRData._STARTDATE,
-					"&ET=",
-					GetEDRData._ENDDATE,
-					"&DI=",
-					GetEDRData._SAMPLEPER,
-					"&TR=",
-					GetEDRData._TRACES
-				});
+				GetEDRData._PARAMS = Settings.Default.Param_DepthData + "&W=" + GetEDRData._WELL.wellID + "&ST=" + GetEDRData._STARTDATE
+					+ "&ET=" + GetEDRData._ENDDATE + "&DI=" + GetEDRData._SAMPLEPER + "&TR=" + GetEDRData._TRACES;
 				break;
-			// For a data type other than DEPTH, ROP_GAS or TIME, _PARAMS stays at whatever it was
-			// last set to. It is static, so that can be a value left over from an earlier dialog.
-			default:
-				if (dataType == Const.DataType.TIME)
-				{
-					GetEDRData._PARAMS = string.Concat(new object[]
-					{
-						Settings.Default.Param_TimeData,
-						"&ST=",
-						GetEDRData._STARTDATE.ToString(),
-						"&TP=",
-						GetEDRData._TS.TotalSeconds,
-						"&SP=",
-						GetEDRData._SAMPLEPER,
-						"&TR=",
-						GetEDRData._TRACES
-					});
-				}
+			case Const.DataType.TIME:
+				GetEDRData._PARAMS = Settings.Default.Param_TimeData + "&ST=" + GetEDRData._STARTDATE + "&TP=" + GetEDRData._TS.TotalSeconds
+					+ "&SP=" + GetEDRData._SAMPLEPER + "&TR=" + GetEDRData._TRACES;
 				break;
 			}
 			this.startDownload();
@@ -303,18 +277,18 @@ namespace SendToHub5
 				{
 					"Looking for Data ..."
 				});
-				string text = GetEDRData._TPC.Web.callCgi(Settings.Default.CGI_GetData, GetEDRData._PARAMS, Settings.Default.WebTimeout);
+				string reply = GetEDRData._TPC.Web.callCgi(Settings.Default.CGI_GetData, GetEDRData._PARAMS, Settings.Default.WebTimeout);
 				// The FIRSTTIME check on the first 9 characters assumes a non-empty reply is at
 				// least 9 long; a shorter reply throws here and is reported as a retrieval error.
-				if (!text.Equals("") && text.Substring(0, 9).Equals("FIRSTTIME"))
+				if (!reply.Equals("") && reply.Substring(0, 9).Equals("FIRSTTIME"))
 				{
 					this.m_progress.Invoke(this.m_DelegateUpdateStausText, new object[]
 					{
 						"Formatting Data ..."
 					});
-					string value = this.Format(text);
+					string formatted = this.Format(reply);
 					StreamWriter streamWriter = new StreamWriter(GetEDRData._SAVEFILENAME, false);
-					streamWriter.Write(value);
+					streamWriter.Write(formatted);
 					streamWriter.Close();
 					System.IO.File.SetAttributes(GetEDRData._SAVEFILENAME, FileAttributes.Normal);
 				}
@@ -327,23 +301,22 @@ namespace SendToHub5
 					base.Invoke(this.m_DelegateThreadFinished);
 					return;
 				}
-				string text2 = "";
-				Const.DataType dATATYPE = GetEDRData._DATATYPE;
-				switch (dATATYPE)
+				string finishedText = "";
+				switch (GetEDRData._DATATYPE)
 				{
 				case Const.DataType.DEPTH:
-					text2 = "Finished retrieving Depth Data";
+					finishedText = "Finished retrieving Depth Data";
 					break;
 				case Const.DataType.ROP_GAS:
-					text2 = "Finished retrieving ROP Data";
+					finishedText = "Finished retrieving ROP Data";
 					break;
 				case Const.DataType.TIME:
-					text2 = "Finished retrieving Time Data";
+					finishedText = "Finished retrieving Time Data";
 					break;
 				}
 				this.m_progress.Invoke(this.m_DelegateUpdateStausText, new object[]
 				{
-					text2
+					finishedText
 				});
 				base.Invoke(this.m_DelegateThreadFinished);
 			}
@@ -369,80 +342,80 @@ namespace SendToHub5
 		/// </summary>
 		private string Format(string result)
 		{
-			DateTime dateTime = new DateTime(1970, 1, 1, 0, 0, 0, 0);
-			DateTime dateTime2 = new DateTime(1970, 1, 1, 0, 0, 0, 0);
-			string text = "";
-			string text2 = "";
-			string text3 = "";
-			TimeSpan timeSpan = default(TimeSpan);
-			string[] array = result.Split(new char[]
+			DateTime firstTime = new DateTime(1970, 1, 1, 0, 0, 0, 0);
+			DateTime lastTime = new DateTime(1970, 1, 1, 0, 0, 0, 0);
+			string columnLine = "";
+			string rows = "";
+			string header = "";
+			TimeSpan recordedSpan = TimeSpan.Zero;
+			string[] lines = result.Split(new char[]
 			{
 				'\n'
 			});
-			for (int i = 0; i < array.Length; i++)
+			for (int i = 0; i < lines.Length; i++)
 			{
-				if (!array[i].Equals(""))
+				if (!lines[i].Equals(""))
 				{
-					string[] array2 = array[i].Split(new char[]
+					string[] fields = lines[i].Split(new char[]
 					{
 						','
 					});
-					if (array2[0].Equals("FIRSTTIME"))
+					if (fields[0].Equals("FIRSTTIME"))
 					{
-						dateTime = dateTime.AddSeconds((double)int.Parse(array2[1]));
+						firstTime = firstTime.AddSeconds(int.Parse(fields[1]));
 					}
 					else
 					{
-						if (array2[0].Equals("LASTTIME"))
+						if (fields[0].Equals("LASTTIME"))
 						{
-							dateTime2 = dateTime2.AddSeconds((double)int.Parse(array2[1]));
+							lastTime = lastTime.AddSeconds(int.Parse(fields[1]));
 							// HOURS in the header comes from the gap between FIRSTTIME and
 							// LASTTIME, so it stays zero when LASTTIME is absent or comes before
 							// FIRSTTIME. For example, 0 to 5400 seconds gives 1.50.
-							timeSpan = dateTime2.Subtract(dateTime);
+							recordedSpan = lastTime.Subtract(firstTime);
 						}
 						else
 						{
-							if (array2[0].Equals("TIME"))
+							if (fields[0].Equals("TIME"))
 							{
-								text = "DATE\tTIME\t";
+								columnLine = "DATE\tTIME\t";
 								// Trace IDs with no match in MainFormUI.TRACES get no label, so
 								// the column line can be shorter than the data rows.
-								for (int j = 1; j < array2.Length; j++)
+								for (int j = 1; j < fields.Length; j++)
 								{
 									for (int k = 0; k < MainFormUI.TRACES.Count; k++)
 									{
-										EDRTrace eDRTrace = (EDRTrace)MainFormUI.TRACES[k];
-										if (eDRTrace.traceID.Equals(array2[j]))
+										EDRTrace trace = (EDRTrace)MainFormUI.TRACES[k];
+										if (trace.traceID.Equals(fields[j]))
 										{
-											text += eDRTrace.traceLabel;
-											text += "\t";
+											columnLine += trace.traceLabel;
+											columnLine += "\t";
 											break;
 										}
 									}
 								}
-								text += "\n";
+								columnLine += "\n";
 							}
 							else
 							{
 								// Any other row must start with an integer count of Unix seconds
 								// and hold only numeric values after it. A parse failure aborts
 								// the whole formatting and ends in the error status.
-								int num = int.Parse(array2[0]);
-								DateTime dateTime3 = new DateTime(1970, 1, 1, 0, 0, 0, 0);
-								dateTime3 = dateTime3.AddSeconds((double)num);
+								int unixSeconds = int.Parse(fields[0]);
+								DateTime sampleTime = new DateTime(1970, 1, 1, 0, 0, 0, 0);
+								sampleTime = sampleTime.AddSeconds(unixSeconds);
 								// Rows are shown in local time, while the header DATE and TIME use
 								// the start date exactly as it was passed in.
-								text2 += dateTime3.ToLocalTime().ToString("yyyy-MM-dd");
-								text2 += "\t";
-								text2 += dateTime3.ToLocalTime().ToString("HH:mm:ss");
-								for (int l = 1; l < array2.Length; l++)
+								rows += sampleTime.ToLocalTime().ToString("yyyy-MM-dd");
+								rows += "\t";
+								rows += sampleTime.ToLocalTime().ToString("HH:mm:ss");
+								for (int l = 1; l < fields.Length; l++)
 								{
 									// Each value is written with two decimals, so 3.14159 becomes
 									// 3.14.
-									text2 += string.Format("\t{0:0.00}", double.Parse(array2[l]));
+									rows += string.Format("\t{0:0.00}", double.Parse(fields[l]));
 								}
-								text2 += "\n";
+								rows += "\n";
 							}
 						}
 					}
@@ -452,47 +425,47 @@ namespace SendToHub5
 			// data rows.
 			if (GetEDRData._DATATYPE != Const.DataType.ROP_GAS)
 			{
-				string text4 = GetEDRData.getClipJobName(GetEDRData._WELL.starttime);
-				if (string.IsNullOrEmpty(text4))
+				string jobName = GetEDRData.getClipJobName(GetEDRData._WELL.starttime);
+				if (string.IsNullOrEmpty(jobName))
 				{
-					text4 = GetEDRData._WELL.wellName;
+					jobName = GetEDRData._WELL.wellName;
 				}
-				text3 = "Jaldarel PENLESS Drilling Recorder\nWELL: " + text4;
-				text3 = text3 + "\nDATE: " + GetEDRData._DATE.ToString("yyyy-MMM-dd");
-				text3 = text3 + "\nTIME: " + GetEDRData._DATE.ToString("HH:mm:ss");
+				header = "Jaldarel PENLESS Drilling Recorder\nWELL: " + jobName;
+				header = header + "\nDATE: " + GetEDRData._DATE.ToString("yyyy-MMM-dd");
+				header = header + "\nTIME: " + GetEDRData._DATE.ToString("HH:mm:ss");
 				// HOURS is written with two decimals.
-				text3 += string.Format("\nHOURS: {0:0.00}", timeSpan.TotalHours);
+				header += string.Format("\nHOURS: {0:0.00}", recordedSpan.TotalHours);
 				if (GetEDRData._DATATYPE == Const.DataType.DEPTH)
 				{
-					text3 = text3 + "\nDEPTH PER SAMPLE: " + GetEDRData._SAMPLEPER + "\n\n";
+					header = header + "\nDEPTH PER SAMPLE: " + GetEDRData._SAMPLEPER + "\n\n";
 				}
 				else if (GetEDRData._DATATYPE == Const.DataType.TIME)
 				{
-					text3 = text3 + "\nSECONDS PER SAMPLE: " + GetEDRData._SAMPLEPER + "\n\n";
+					header = header + "\nSECONDS PER SAMPLE: " + GetEDRData._SAMPLEPER + "\n\n";
 				}
 				else
 				{
-					text3 = text3 + "\nMINUTES PER SAMPLE: " + GetEDRData._SAMPLEPER + "\n\n";
+					header = header + "\nMINUTES PER SAMPLE: " + GetEDRData._SAMPLEPER + "\n\n";
 				}
 			}
-			return text3 + text + text2;
+			return header + columnLine + rows;
 		}
 
 		private static string getClipJobName(string starttime)
 		{
-			string text = "";
+			string jobname = "";
 			try
 			{
 				// A failed lookup is logged and gives an empty name, and the caller then falls
 				// back to the well name.
-				text = GetEDRData._TPC.Web.callCgi(Settings.Default.CGI_GetJobname, "?EFFTIME=" + starttime, Settings.Default.WebTimeout);
-				text = text.Trim();
+				jobname = GetEDRData._TPC.Web.callCgi(Settings.Default.CGI_GetJobname, "?EFFTIME=" + starttime, Settings.Default.WebTimeout);
+				jobname = jobname.Trim();
 			}
 			catch (Exception e)
 			{
 				GetEDRData.log.Error("Error retrieving the wells Job Name.", e);
 			}
-			return text;
+			return jobname;
 		}
 	}
 }
