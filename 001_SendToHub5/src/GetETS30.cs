@@ -104,8 +104,8 @@ namespace SendToHub5
                 // The XML line is also loaded so that unparsable content marks the reply invalid
                 // even when the status is OK. This works only if the whole XML document sits on
                 // one line.
-                XmlDocument investDoc = new XmlDocument();
-                investDoc.LoadXml(tokens[(int)GatewayResponse.XML]);
+                XmlDocument xmlDoc = new XmlDocument();
+                xmlDoc.LoadXml(tokens[(int)GatewayResponse.XML]);
             }
             catch(Exception)
             {

@@ -199,7 +199,7 @@ namespace SendToHub5
         public void StartWellDownload()
         {
             _wellDownloadGuid = _TPC.Web.callCgiAsync(Properties.Settings.Default.CGI_GetWellList, "",
-                wc_DownloadDataCompleted, null);
+                DownloadWellsCompleted, null);
         }
 
         /// <summary>
@@ -207,7 +207,7 @@ namespace SendToHub5
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e">Events Argurments</param>
-        public void wc_DownloadDataCompleted(object sender, System.Net.DownloadStringCompletedEventArgs e)
+        public void DownloadWellsCompleted(object sender, System.Net.DownloadStringCompletedEventArgs e)
         {
             Exception error = e.Error;
             if (!e.Cancelled && e.Error == null)
