@@ -8,7 +8,7 @@ using Xunit;
 namespace SendToHub5.Tests
 {
     /// <summary>
-    /// Jobs 2 and 3: EDR data from a new server (GetEDRData) and from a legacy one (GetEDRData_Legacy).
+    /// EDR data from a new server (GetEDRData) and from a legacy one (GetEDRData_Legacy).
     /// </summary>
     public class GetEDRDataTests
     {

@@ -8,7 +8,7 @@ using Xunit;
 namespace SendToHub5.Tests
 {
     /// <summary>
-    /// Job 4: ETS 3.0 tour sheets, run in a ProgressUI as the main window runs them.
+    /// ETS 3.0 tour sheets, run in a ProgressUI as the main window runs them.
     /// </summary>
     public class GetETS30Tests
     {

@@ -7,7 +7,7 @@ using Xunit;
 namespace SendToHub5.Tests
 {
     /// <summary>
-    /// Job 1: the main window and the two loaders against the stand-in.
+    /// The main window and the two loaders against the stand-in.
     /// </summary>
     public class LoadTests
     {

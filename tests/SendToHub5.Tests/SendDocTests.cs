@@ -7,7 +7,7 @@ using Xunit;
 namespace SendToHub5.Tests
 {
     /// <summary>
-    /// Job 5: a document sent to the stand-in's mail queue, and SendDoc's validation.
+    /// A document sent to the stand-in's mail queue, and SendDoc's validation.
     /// </summary>
     public class SendDocTests
     {

@@ -10,7 +10,7 @@ using Xunit;
 namespace SendToHub5.Tests
 {
     /// <summary>
-    /// Job 6: the Server library's web, FTP and share calls, and the single-well parser.
+    /// The Server library's web, FTP and share calls, and the single-well parser.
     /// </summary>
     public class ServerTests
     {
