@@ -71,29 +71,29 @@ namespace SendToHub5
 		{
 			get
 			{
-				return GetEDRData._SAVEFILENAME;
+				return _SAVEFILENAME;
 			}
 			set
 			{
-				GetEDRData._SAVEFILENAME = value;
+				_SAVEFILENAME = value;
 			}
 		}
 
 		public GetEDRData(IServer tpc, WellInfo well, string saveFilename, Const.DataType dataType, DateTime startDate, DateTime endDate, string interval, string traces)
 		{
 			InitializeComponent();
-			GetEDRData._TPC = tpc;
-			GetEDRData._WELL = well;
-			GetEDRData._SAVEFILENAME = saveFilename;
-			GetEDRData._DATATYPE = dataType;
-			GetEDRData._DATE = startDate;
+			_TPC = tpc;
+			_WELL = well;
+			_SAVEFILENAME = saveFilename;
+			_DATATYPE = dataType;
+			_DATE = startDate;
 			// Start and end are stored as Unix seconds for the query string, and _TS keeps the
 			// span for the TIME request's TP value.
-			GetEDRData._STARTDATE = Time.ConvertToUnixTime(startDate);
-			GetEDRData._ENDDATE = Time.ConvertToUnixTime(endDate);
-			GetEDRData._TS = endDate.Subtract(startDate);
-			GetEDRData._SAMPLEPER = interval;
-			GetEDRData._TRACES = traces;
+			_STARTDATE = Time.ConvertToUnixTime(startDate);
+			_ENDDATE = Time.ConvertToUnixTime(endDate);
+			_TS = endDate.Subtract(startDate);
+			_SAMPLEPER = interval;
+			_TRACES = traces;
 			this.m_DelegateUpdateStausText = new DelegateUpdateStausText(this.UpdateStausText);
 			this.m_DelegateThreadFinished = new DelegateThreadFinished(this.ThreadFinished);
 		}
@@ -209,16 +209,16 @@ namespace SendToHub5
 		{
 			// For a data type other than DEPTH, ROP_GAS or TIME, _PARAMS stays at whatever it was
 			// last set to. It is static, so that can be a value left over from an earlier dialog.
-			switch (GetEDRData._DATATYPE)
+			switch (_DATATYPE)
 			{
 			case Const.DataType.DEPTH:
 			case Const.DataType.ROP_GAS:
-				GetEDRData._PARAMS = Settings.Default.Param_DepthData + "&W=" + GetEDRData._WELL.wellID + "&ST=" + GetEDRData._STARTDATE
-					+ "&ET=" + GetEDRData._ENDDATE + "&DI=" + GetEDRData._SAMPLEPER + "&TR=" + GetEDRData._TRACES;
+				_PARAMS = Settings.Default.Param_DepthData + "&W=" + _WELL.wellID + "&ST=" + _STARTDATE
+					+ "&ET=" + _ENDDATE + "&DI=" + _SAMPLEPER + "&TR=" + _TRACES;
 				break;
 			case Const.DataType.TIME:
-				GetEDRData._PARAMS = Settings.Default.Param_TimeData + "&ST=" + GetEDRData._STARTDATE + "&TP=" + GetEDRData._TS.TotalSeconds
-					+ "&SP=" + GetEDRData._SAMPLEPER + "&TR=" + GetEDRData._TRACES;
+				_PARAMS = Settings.Default.Param_TimeData + "&ST=" + _STARTDATE + "&TP=" + _TS.TotalSeconds
+					+ "&SP=" + _SAMPLEPER + "&TR=" + _TRACES;
 				break;
 			}
 			this.startDownload();
@@ -277,7 +277,7 @@ namespace SendToHub5
 				{
 					"Looking for Data ..."
 				});
-				string reply = GetEDRData._TPC.Web.callCgi(Settings.Default.CGI_GetData, GetEDRData._PARAMS, Settings.Default.WebTimeout);
+				string reply = _TPC.Web.callCgi(Settings.Default.CGI_GetData, _PARAMS, Settings.Default.WebTimeout);
 				// The FIRSTTIME check on the first 9 characters assumes a non-empty reply is at
 				// least 9 long; a shorter reply throws here and is reported as a retrieval error.
 				if (!reply.Equals("") && reply.Substring(0, 9).Equals("FIRSTTIME"))
@@ -287,10 +287,10 @@ namespace SendToHub5
 						"Formatting Data ..."
 					});
 					string formatted = this.Format(reply);
-					StreamWriter streamWriter = new StreamWriter(GetEDRData._SAVEFILENAME, false);
+					StreamWriter streamWriter = new StreamWriter(_SAVEFILENAME, false);
 					streamWriter.Write(formatted);
 					streamWriter.Close();
-					System.IO.File.SetAttributes(GetEDRData._SAVEFILENAME, FileAttributes.Normal);
+					System.IO.File.SetAttributes(_SAVEFILENAME, FileAttributes.Normal);
 				}
 				else
 				{
@@ -302,7 +302,7 @@ namespace SendToHub5
 					return;
 				}
 				string finishedText = "";
-				switch (GetEDRData._DATATYPE)
+				switch (_DATATYPE)
 				{
 				case Const.DataType.DEPTH:
 					finishedText = "Finished retrieving Depth Data";
@@ -326,7 +326,7 @@ namespace SendToHub5
 			}
 			catch (Exception e)
 			{
-				GetEDRData.log.Error("Error retrieving drilling data", e);
+				log.Error("Error retrieving drilling data", e);
 				this.m_progress.Invoke(this.m_DelegateUpdateStausText, new object[]
 				{
 					"Error retrieving the EDR Data."
@@ -423,29 +423,29 @@ namespace SendToHub5
 			}
 			// ROP_GAS files get no header block, so they start straight at the column line or the
 			// data rows.
-			if (GetEDRData._DATATYPE != Const.DataType.ROP_GAS)
+			if (_DATATYPE != Const.DataType.ROP_GAS)
 			{
-				string jobName = GetEDRData.getClipJobName(GetEDRData._WELL.starttime);
+				string jobName = getClipJobName(_WELL.starttime);
 				if (string.IsNullOrEmpty(jobName))
 				{
-					jobName = GetEDRData._WELL.wellName;
+					jobName = _WELL.wellName;
 				}
 				header = "Jaldarel PENLESS Drilling Recorder\nWELL: " + jobName;
-				header = header + "\nDATE: " + GetEDRData._DATE.ToString("yyyy-MMM-dd");
-				header = header + "\nTIME: " + GetEDRData._DATE.ToString("HH:mm:ss");
+				header = header + "\nDATE: " + _DATE.ToString("yyyy-MMM-dd");
+				header = header + "\nTIME: " + _DATE.ToString("HH:mm:ss");
 				// HOURS is written with two decimals.
 				header += string.Format("\nHOURS: {0:0.00}", recordedSpan.TotalHours);
-				if (GetEDRData._DATATYPE == Const.DataType.DEPTH)
+				if (_DATATYPE == Const.DataType.DEPTH)
 				{
-					header = header + "\nDEPTH PER SAMPLE: " + GetEDRData._SAMPLEPER + "\n\n";
+					header = header + "\nDEPTH PER SAMPLE: " + _SAMPLEPER + "\n\n";
 				}
-				else if (GetEDRData._DATATYPE == Const.DataType.TIME)
+				else if (_DATATYPE == Const.DataType.TIME)
 				{
-					header = header + "\nSECONDS PER SAMPLE: " + GetEDRData._SAMPLEPER + "\n\n";
+					header = header + "\nSECONDS PER SAMPLE: " + _SAMPLEPER + "\n\n";
 				}
 				else
 				{
-					header = header + "\nMINUTES PER SAMPLE: " + GetEDRData._SAMPLEPER + "\n\n";
+					header = header + "\nMINUTES PER SAMPLE: " + _SAMPLEPER + "\n\n";
 				}
 			}
 			return header + columnLine + rows;
@@ -458,12 +458,12 @@ namespace SendToHub5
 			{
 				// A failed lookup is logged and gives an empty name, and the caller then falls
 				// back to the well name.
-				jobname = GetEDRData._TPC.Web.callCgi(Settings.Default.CGI_GetJobname, "?EFFTIME=" + starttime, Settings.Default.WebTimeout);
+				jobname = _TPC.Web.callCgi(Settings.Default.CGI_GetJobname, "?EFFTIME=" + starttime, Settings.Default.WebTimeout);
 				jobname = jobname.Trim();
 			}
 			catch (Exception e)
 			{
-				GetEDRData.log.Error("Error retrieving the wells Job Name.", e);
+				log.Error("Error retrieving the wells Job Name.", e);
 			}
 			return jobname;
 		}
