@@ -71,7 +71,7 @@ namespace SendToHub5
                 }
                 catch (Exception ex)
                 {
-                    log.Error("Error retrieving ETS " + tdate.ToString("yyy-MM-dd"), ex);
+                    log.Error("Error retrieving ETS " + tdate.ToString("yyyy-MM-dd"), ex);
                     success = false;
                     continue;
                 }
